@@ -126,7 +126,7 @@ namespace SoftwareDownload
                 using (var fileStream = new FileStream(fileName, fileMode))
                 {
                     var webRequest = (HttpWebRequest)WebRequest.Create(url);
-                    var webResponse = (HttpWebResponse)webRequest.GetResponse();
+                    using (var webResponse = (HttpWebResponse)webRequest.GetResponse())
                     {
                         // A zero Content-Length counts as failure; an unknown length (-1) still
                         // goes on to the copy.

@@ -37,15 +37,12 @@ namespace SoftwareDownload
                     if (item.Elements("Edition").Count() > 0) sfi.softEdition.Text = item.Element("Edition").Value;
                     if (item.Elements("SHA-1").Count() > 0) sfi.softSHA1.Text = item.Element("SHA-1").Value;
 
-                    // This counts Url1 elements, not their children, so a single Url1 uses its
-                    // Value, which joins the text of all child url nodes with no separator.
-                    if (item.Elements("Url1").Count() == 1) sfi.softUrl1.Text = item.Element("Url1").Value;
+                    // One url (or plain text) in Url1 uses its Value; several are joined one per line.
+                    if (item.Elements("Url1").Nodes().Count() == 1) sfi.softUrl1.Text = item.Element("Url1").Value;
                     else if (item.Element("Url1") != null)
                     {
                         string urlString = "";
-                        // Reached only when there are several Url1 elements, and it reads just the
-                        // first one; Nodes() includes text nodes, and the cast to XElement throws
-                        // on them.
+                        // Nodes() includes text nodes, and the cast to XElement throws on them.
                         foreach (XElement subItem in item.Element("Url1").Nodes())
                         {
                             urlString += subItem.Value + "\r\n";

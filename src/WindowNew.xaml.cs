@@ -127,9 +127,9 @@ namespace SoftwareDownload
                 }
                 else if (!string.IsNullOrWhiteSpace(str) && !str.Equals("Win", StringComparison.OrdinalIgnoreCase) && !str.Equals("macOS", StringComparison.OrdinalIgnoreCase) && !str.Equals("Linux", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Strips surrounding ':' and then '#', so "# AutoCAD:" becomes " AutoCAD" with
-                    // the inner space kept; trimming runs only at the ends and in this order.
-                    string tempname = str.Trim().Trim(':').Trim('#');
+                    // Strips surrounding ':' and then '#', then white space, so "# AutoCAD:" becomes
+                    // "AutoCAD".
+                    string tempname = str.Trim(':').Trim('#').Trim();
                     name = tempname;
                 }
             }
@@ -175,11 +175,11 @@ namespace SoftwareDownload
             else if (line.IndexOf("Spanish", StringComparison.OrdinalIgnoreCase) != -1 ||
                      line.IndexOf("_ESP_", StringComparison.OrdinalIgnoreCase) != -1)
                 return "Spanish";
-            else if (line.IndexOf("Portuguese", StringComparison.OrdinalIgnoreCase) != -1)
-                return "Portuguese";
             else if (line.IndexOf("Brazilian_Portuguese", StringComparison.OrdinalIgnoreCase) != -1 ||
                      line.IndexOf("_PTB_", StringComparison.OrdinalIgnoreCase) != -1)
                 return "Brazilian Portuguese";
+            else if (line.IndexOf("Portuguese", StringComparison.OrdinalIgnoreCase) != -1)
+                return "Portuguese";
             else if (line.IndexOf("Russian", StringComparison.OrdinalIgnoreCase) != -1 ||
                      line.IndexOf("_RUS_", StringComparison.OrdinalIgnoreCase) != -1)
                 return "Russian";

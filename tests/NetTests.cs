@@ -99,6 +99,9 @@ namespace SoftwareDownload.Tests
                     Assert.True(Net.HttpDownloadToFile(server.Url + "one", fileName, FileMode.Create));
                     Assert.True(Net.HttpDownloadToFile(server.Url + "two", fileName, FileMode.Append));
                     Assert.Equal("/one/two", File.ReadAllText(fileName));
+                    // A response left open holds the connection, and under Mono the third request then waits for it.
+                    var third = Task.Run(() => Net.HttpDownloadToFile(server.Url + "three", fileName, FileMode.Append));
+                    Assert.True(third.Wait(15000) && third.Result);
                 }
                 finally
                 {
