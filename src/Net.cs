@@ -48,8 +48,8 @@ namespace SoftwareDownload
                 }
             }
 
-            HttpWebResponse HttpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-
+            // Disposed however the branch below ends, so a failed read or save does not hold the connection.
+            using (HttpWebResponse HttpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
             // Only HTML and JSON are read as text; every other content type, including plain text
             // and XML, goes to the file branch below.
             if (HttpWebResponse.ContentType.Contains("text/html") || HttpWebResponse.ContentType.Contains("application/json"))
@@ -86,9 +86,9 @@ namespace SoftwareDownload
             }
             else
             {
-                // The file name is the last path segment of the URI and is written to the current
-                // directory, replacing any file of that name.
-                result = Path.GetFileName(uri);
+                // The file name is the last path segment of the URI, without its query string or a
+                // trailing '/', and is written to the current directory, replacing any file of that name.
+                result = Path.GetFileName(uri.Split('?')[0].TrimEnd('/'));
                 using (var fileStream = new FileStream((string)result, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
                 {
                     using (var stream = HttpWebResponse.GetResponseStream())

@@ -42,8 +42,8 @@ namespace SoftwareDownload
                     else if (item.Element("Url1") != null)
                     {
                         string urlString = "";
-                        // Nodes() includes text nodes, and the cast to XElement throws on them.
-                        foreach (XElement subItem in item.Element("Url1").Nodes())
+                        // The text of every Url1, whether plain or in url elements.
+                        foreach (XText subItem in item.Elements("Url1").DescendantNodes().OfType<XText>())
                         {
                             urlString += subItem.Value + "\r\n";
                         }

@@ -249,8 +249,8 @@ namespace SoftwareDownload
             // of the name before " for ".
             if (name.IndexOf(" for ", StringComparison.OrdinalIgnoreCase) == -1 ||
                 (name.IndexOf(" for ", StringComparison.OrdinalIgnoreCase) != -1 &&
-                 (name.IndexOf(" mac ", StringComparison.OrdinalIgnoreCase) != -1 ||
-                  name.IndexOf(" linux ", StringComparison.OrdinalIgnoreCase) != -1 ||
+                 ((name + " ").IndexOf(" mac ", StringComparison.OrdinalIgnoreCase) != -1 ||
+                  (name + " ").IndexOf(" linux ", StringComparison.OrdinalIgnoreCase) != -1 ||
                   name.IndexOf("for PC", StringComparison.OrdinalIgnoreCase) != -1 ||
                   name.IndexOf("for Win", StringComparison.OrdinalIgnoreCase) != -1)))
             {

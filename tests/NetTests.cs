@@ -74,11 +74,15 @@ namespace SoftwareDownload.Tests
             {
                 try
                 {
-                    using (var fileStream = (FileStream)Net.HttpContent(server.Url + "files/NetTests.bin"))
+                    // The query string and a trailing '/' are no part of the file name.
+                    foreach (string path in new[] { "files/NetTests.bin", "files/NetTests.bin?v=1", "NetTests.bin/" })
                     {
-                        Assert.Equal(Path.GetFullPath("NetTests.bin"), fileStream.Name);
-                        var read = new byte[16];
-                        Assert.Equal(data, new ArraySegment<byte>(read, 0, fileStream.Read(read, 0, read.Length)));
+                        using (var fileStream = (FileStream)Net.HttpContent(server.Url + path))
+                        {
+                            Assert.Equal(Path.GetFullPath("NetTests.bin"), fileStream.Name);
+                            var read = new byte[16];
+                            Assert.Equal(data, new ArraySegment<byte>(read, 0, fileStream.Read(read, 0, read.Length)));
+                        }
                     }
                 }
                 finally
